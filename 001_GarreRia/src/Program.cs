@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace GarreRia
+{
+    public partial class App : Application
+    {
+
+    }
+}
