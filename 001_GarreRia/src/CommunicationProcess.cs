@@ -63,7 +63,7 @@ namespace GarreRia
         /// </summary>
         public bool? SendReset(BootState bootState)
         {
-            var packet = _comm.Cmd(Command.Reset, new[] { (byte)bootState });
+            var packet = _comm.Cmd(Command.SendReset, new[] { (byte)bootState });
 
             // null means there was no usable reply; false means the device answered with something
             // other than 0x01.
@@ -132,7 +132,7 @@ namespace GarreRia
         {
             // Only tdata[offset] through tdata[offset + count - 1] are sent, which lets a large
             // image go out in chunks.
-            var packet = _comm.Cmd(Command.SendBinary, tdata, offset, count);
+            var packet = _comm.Cmd(Command.SendBirary, tdata, offset, count);
 
             if (packet == null) return false;
 
