@@ -26,7 +26,7 @@ namespace GarreRia
 			_product = new Product
 			{
 				Name = "Align G3 handheld",
-				Usb = @"USB\\VID_2A58&PID_00BC",
+				Usb = @"USB\VID_2A58&PID_00BC",
 				DeviceId = 188,//= 0xbc = 1011 1100
 				Checksum = 33//= 0x21 = 0010 0001
 			};
