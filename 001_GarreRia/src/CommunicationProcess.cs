@@ -42,7 +42,7 @@ namespace GarreRia
         /// <returns>Device ID</returns>
         public byte AskDeviceId()
         {
-            var packet = _comm.Cmd(Command.AskBootState);
+            var packet = _comm.Cmd(Command.AskDeviceId);
             // No reply, or a reply that isn't exactly one byte, yields 0.
             return packet == null || packet.Length != 1 ? (byte)0 : packet[0];
         }
