@@ -43,9 +43,6 @@ namespace GarreRia
 
         public Communicator(SerialPort comport, CommunicatorDelegateDefine commDelegateObj, EventArrivedEventHandler deviceRemoveEvent)
         {
-            // Resets the shared DeviceId, so replies after this must carry 0x00 until
-            // FindSerialDevices sets it again.
-            DeviceId = 0x00;
             _comport = comport;
             _comport.BaudRate = 115200;
             _comport.DataBits = 8;
