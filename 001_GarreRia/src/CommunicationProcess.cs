@@ -88,9 +88,11 @@ namespace GarreRia
 
             if (packet == null) return false;
             
-            // A length mismatch is only logged, and the first byte still decides the result.
             if (packet.Length != 1)
+            {
                 Log.ToConsole(LogMsgType.Error, "Return Data Length Failed : " + packet.Length + " ; at Norremex.APSM.CommunicationProcess.AskPacketSize");
+                return false;
+            }
 
             if (packet[0] == 0x01)
                 return true;
@@ -109,11 +111,14 @@ namespace GarreRia
         {
             var packet = _comm.Cmd(Command.AskPacketSize);
 
-            // -1 means no reply.
+            // -1 means no reply, or a reply that isn't exactly two bytes.
             if (packet == null) return -1;
 
            if(packet.Length != 2)
+            {
                 Log.ToConsole(LogMsgType.Error, "Return Data Length Failed : " + packet.Length  + " ; at Norremex.APSM.CommunicationProcess.AskPacketSize");
+                return -1;
+            }
 
             
 

@@ -188,6 +188,13 @@ namespace GarreRia
 				}
 
 				var packetSize = Global.CommProcess.AskPacketSize();
+				if (packetSize < 0)
+				{
+					_updateInfo.StateText = "Update Failed";
+					Thread.Sleep(2000);
+					NoConnection();
+					return;
+				}
 				
 				// Logging is turned off during the packet loop and restored on both the failure
 				// path and the normal exit.
