@@ -183,7 +183,9 @@ namespace GarreRia
 				_updateInfo.StateText = "Updating...";
 				if (!Global.CommProcess.SetBinarySize(binarySize))
 				{
-
+					_updateInfo.StateText = "Update Failed";
+					Thread.Sleep(2000);
+					NoConnection();
 					return;
 				}
 
