@@ -83,9 +83,7 @@ namespace GarreRia
 		{
 			_searchDeviceTimer.Stop();
 			_config.SearchingPanelVisibility = Visibility.Collapsed;
-			// Set directly rather than through _config, so the MainPanelIsEnabled one-way binding
-			// on MainPanel is replaced here.
-			MainPanel.IsEnabled = true;
+			_config.MainPanelIsEnabled = true;
 			_config.GrayScaleMaskVisibility = Visibility.Collapsed;
 		}
 
