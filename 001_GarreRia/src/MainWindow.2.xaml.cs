@@ -145,8 +145,8 @@ namespace GarreRia
 		/// </summary>
 		public void UpdatingThread()
 		{
-			// The stream is never closed here, so the file stays open after the update returns.
-			var openBinary = File.OpenRead(_fileName);
+			// Closed when the update returns, on every path.
+			using var openBinary = File.OpenRead(_fileName);
 			var binarySize = (int) openBinary.Length;
 
 
