@@ -87,11 +87,11 @@ namespace GarreRia
 
             // Selects PnP entries with a COM port in their name whose hardware id contains the
             // product's USB string.
-            var searcher = new ManagementObjectSearcher(
+            using var searcher = new ManagementObjectSearcher(
                 new ManagementScope("\\\\.\\ROOT\\cimv2"),
                 new ObjectQuery("SELECT * FROM Win32_PnPEntity WHERE Name LIKE '%(COM%)' AND DeviceID LIKE '%" + EscapeWql(product.Usb) + "%'"));
 
-            var collection = searcher.Get();
+            using var collection = searcher.Get();
             foreach (var managementObject in collection.Cast<ManagementBaseObject>().Where(managementObject => managementObject["Name"] != null))
             {
                 var matchedPorts =
