@@ -20,9 +20,9 @@ namespace GarreRia.Tests
         public void SentPacketReadsBackAsTheSameData()
         {
             var source = Enumerable.Range(0, 400).Select(i => (byte)(i * 7)).ToArray();
-            var packet = new SendPacket(Command.SendBirary, source, 50, 300).Packet;
+            var packet = new SendPacket(Command.SendBinary, source, 50, 300).Packet;
 
-            var reply = new ReturnPacket(Command.SendBirary);
+            var reply = new ReturnPacket(Command.SendBinary);
             for (var i = 0; i < packet.Length - 1; i++)
                 Assert.True(reply.Add(packet[i]));
             Assert.False(reply.Add(packet[packet.Length - 1]));

@@ -84,7 +84,7 @@ namespace GarreRia
         {
             // The size goes out as four bytes in BitConverter order, which is little-endian on
             // Windows. The reply read timeout for this command is 8000 ms instead of 1500 ms.
-            var packet = _comm.Cmd(Command.SetBirarySize, BitConverter.GetBytes(size));
+            var packet = _comm.Cmd(Command.SetBinarySize, BitConverter.GetBytes(size));
 
             if (packet == null) return false;
             
@@ -137,7 +137,7 @@ namespace GarreRia
         {
             // Only tdata[offset] through tdata[offset + count - 1] are sent, which lets a large
             // image go out in chunks.
-            var packet = _comm.Cmd(Command.SendBirary, tdata, offset, count);
+            var packet = _comm.Cmd(Command.SendBinary, tdata, offset, count);
 
             if (packet == null) return false;
 

@@ -289,7 +289,7 @@ namespace GarreRia
         {
             // ReadTimeout applies to each ReadByte, so a reply fails only when a single gap
             // between bytes exceeds it. SetBinarySize gets 8 s.
-            _comport.ReadTimeout = command.Equals(Command.SetBirarySize) ? 8000 : 1500;
+            _comport.ReadTimeout = command.Equals(Command.SetBinarySize) ? 8000 : 1500;
 
             ReturnPacket packet = new ReturnPacket(command);
 

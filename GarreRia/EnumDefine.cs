@@ -26,9 +26,9 @@ namespace GarreRia
 		AskBootState = 0x00,
 		AskDeviceId = 0x0, //詢問裝置ID
 		AskVersion = 0x01, //詢問裝置版本
-		SetBirarySize = 0x02, //設定囯件大小
+		SetBinarySize = 0x02, //設定檔案大小
 		AskPacketSize = 0x03, //詢問封包大小
-		SendBirary = 0x04, //傳送囯件
+		SendBinary = 0x04, //傳送檔案
 		SendReset = 0x05, //送出重啟指令
 		SetDefault = 0x06,
 		AskRadio = 0x14,//詢問雷達輻射 10 10100
