@@ -118,15 +118,15 @@ namespace GarreRia
 		private string _fileName = "";
 		private void btnOpenFile_Click(object sender, RoutedEventArgs e)
 		{
-			var fileDilog = new OpenFileDialog
+			var fileDialog = new OpenFileDialog
 			{
 				DefaultExt = ".apsm",
 				Filter = @"binary file|*.bin",
 			};
-			var result = fileDilog.ShowDialog();
+			var result = fileDialog.ShowDialog();
 			if (result != true) return;
 
-			_fileName = fileDilog.FileName;
+			_fileName = fileDialog.FileName;
 			
 			BtnUpdate.IsEnabled = true;
 			_updateInfo.Clear();
