@@ -14,7 +14,7 @@ namespace GarreRia
         /// bound controls stale. Set the properties instead.
         /// </summary>
         public bool mainPanelIsEnabled;
-        public Visibility _grayScaleMaskVisibility, reUpdatePanelVisibility, searchingPanelVisibility,
+        public Visibility grayScaleMaskVisibility, reUpdatePanelVisibility, searchingPanelVisibility,
                           needUpdatePanelVisibility, updateFailedPanelVisibility, updatingPanelVisibility;
 
         public bool MainPanelIsEnabled
@@ -32,10 +32,10 @@ namespace GarreRia
         /// </summary>
         public Visibility GrayScaleMaskVisibility
         {
-            get => _grayScaleMaskVisibility;
+            get => grayScaleMaskVisibility;
             set
             {
-                _grayScaleMaskVisibility = value;
+                grayScaleMaskVisibility = value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(GrayScaleMaskVisibility)));
             }
         }
@@ -94,7 +94,7 @@ namespace GarreRia
         public Configuration()
         {
             mainPanelIsEnabled = false;
-            _grayScaleMaskVisibility = Visibility.Collapsed;
+            grayScaleMaskVisibility = Visibility.Collapsed;
             reUpdatePanelVisibility = Visibility.Collapsed;
             searchingPanelVisibility = Visibility.Collapsed;
             needUpdatePanelVisibility = Visibility.Collapsed;
