@@ -100,14 +100,13 @@ namespace GarreRia
                 {
                     Log.ToConsole(LogMsgType.Normal,
                         " portName "+managementObject["Name"]+" " + item + " >>  " +
-                                  (string)managementObject["DeviceID"]);
+                                  managementObject["DeviceID"]);
                     ports.Add(new SerialDevice(item, managementObject["Name"].ToString()));
                     // Adds one entry per PnP device, even if several port names match.
                     break;
                 }
             }
-            var comm = ports.ToArray();
-            return comm;
+            return ports.ToArray();
         }
 
         /// <summary>

@@ -93,7 +93,7 @@ namespace GarreRia
 
         public override string ToString()
         {
-            var ret = ""; ;
+            var ret = "";
             foreach (byte b in _data)
             {
                 ret += string.Format("0x{0:X}", b) + " ";
